@@ -1,0 +1,11 @@
+namespace DView.Drawing;
+
+/// <summary>
+/// Whether shapes are filled, outlined, or both.
+/// </summary>
+public enum DPaintStyle
+{
+    Fill,
+    Stroke,
+    StrokeAndFill
+}

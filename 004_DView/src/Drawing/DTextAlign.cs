@@ -1,0 +1,11 @@
+namespace DView.Drawing;
+
+/// <summary>
+/// Horizontal text anchoring relative to the draw point.
+/// </summary>
+public enum DTextAlign
+{
+    Left,
+    Center,
+    Right
+}

@@ -1,0 +1,12 @@
+namespace TabCommon
+{
+    /// <summary>
+    /// Values follow declaration order, starting at 0.
+    /// </summary>
+    public enum AnsichtBackgroundMode
+    {
+        Standard,
+        ImageColor,
+        Custom
+    }
+}
