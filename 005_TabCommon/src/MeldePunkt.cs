@@ -199,7 +199,7 @@ namespace TabCommon
                     // Cast to ushort because the DeviceType lookup uses that base type. Values
                     // outside its range wrap around before the check.
                     if (Enum.IsDefined(typeof(DeviceType), (ushort)typ))
-                        return Enum.GetName((DeviceType)(ushort)typ) ?? "";
+                        return Enum.GetName(typeof(DeviceType), (DeviceType)(ushort)typ) ?? "";
                     else return $"Typ {typ}";
             }
         }

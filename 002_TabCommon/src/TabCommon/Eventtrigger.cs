@@ -134,21 +134,21 @@ namespace TabCommon
             {
                 return false;
             }
-            if (_con.MeldepunkteLogic == TabCommon.Types.ConnectionLogic_e.AndLogic)
+            if (_con.MeldepunkteLogic == TabCommon.Types.ConnectionLogic_e.AND)
             {
                 if (!_con.MeldepunktFlags.CheckAnd(_events.ConnectionFlags))
                 {
                     return false;
                 }
             }
-            else if (_con.MeldepunkteLogic == TabCommon.Types.ConnectionLogic_e.OrLogic)
+            else if (_con.MeldepunkteLogic == TabCommon.Types.ConnectionLogic_e.OR)
             {
                 if (!_con.MeldepunktFlags.CheckOr(_events.ConnectionFlags))
                 {
                     return false;
                 }
             }
-            else if (_con.MeldepunkteLogic == TabCommon.Types.ConnectionLogic_e.NotLogic)
+            else if (_con.MeldepunkteLogic == TabCommon.Types.ConnectionLogic_e.NOT)
             {
                 if (!_con.MeldepunktFlags.CheckNot(_events.ConnectionFlags))
                 {
@@ -159,14 +159,14 @@ namespace TabCommon
             // Test NOT-Flags
             if (_con.NotEvents.Count > 0 || _con.NotTags.Count > 0)
             {
-                if (_con.NotMeldepunkteLogic == TabCommon.Types.ConnectionLogic_e.AndLogic)
+                if (_con.NotMeldepunkteLogic == TabCommon.Types.ConnectionLogic_e.AND)
                 {
                     if (_con.NotMeldepunktFlags.CheckAnd(_events.ConnectionFlags))
                     {
                         return false;
                     }
                 }
-                else if (_con.NotMeldepunkteLogic == TabCommon.Types.ConnectionLogic_e.OrLogic)
+                else if (_con.NotMeldepunkteLogic == TabCommon.Types.ConnectionLogic_e.OR)
                 {
                     if (_con.NotMeldepunktFlags.CheckOr(_events.ConnectionFlags))
                     {

@@ -278,11 +278,11 @@ namespace DView.View
 
         public override void DrawView(IDrawing drawing, bool isInEditMode)
         {
-            if (drawing != null && TargetFormatEditor.Format != TargetMonitorFormat.Disabled && !TargetFormatEditor.FormatRect.IsEmpty)
+            if (drawing != null && TargetFormatEditor.Format != TargetMonitorFormat.None && !TargetFormatEditor.FormatRect.IsEmpty)
             {
                 // When a target format is active, the whole surface is greyed first so the area
                 // outside the format rectangle shows as unused.
-                drawing.Clear(new DColor(180, 180, 180));
+                drawing.Clear(new DColor(180, 180, 180, 255));
             }
 
             base.DrawView(drawing, isInEditMode);

@@ -2,7 +2,6 @@ using DView.Drawing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json;
 
 namespace DView.View
 {

@@ -1,11 +1,5 @@
 using DView.Drawing;
-using DView.Drawing.Line;
-using DView.Drawing.Area;
-using DView.Tools;
-using DView.Drawing.Dimension;
 using DView.Helper;
-using DView.Drawing.Poke;
-using DView.Drawing.Widget;
 using System;
 using System.Collections.Generic;
 

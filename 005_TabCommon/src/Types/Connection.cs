@@ -2,7 +2,6 @@ using TabCommon.API;
 using TabCommon.Helper;
 using Newtonsoft.Json;
 using System.Diagnostics;
-using DV_Type;
 
 namespace TabCommon.Types;
 

@@ -1064,8 +1064,7 @@ namespace TabCommon.API
             {
                 throw new HttpRequestException(
                     "Application download failed.",
-                    result.ErrorException,
-                    result.StatusCode == 0 ? null : result.StatusCode);
+                    result.ErrorException);
             }
         }
 

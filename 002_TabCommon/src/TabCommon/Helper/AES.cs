@@ -4,9 +4,9 @@ using System.Security.Cryptography;
 
 namespace TabCommon.Helper
 {
-    public class AES
+    public static class AES
     {
-        public static string EncryptStringToBase64_Aes(string plainText, byte[] Key,
+        public static string EncryptStringToBase64_Aes(this string plainText, byte[] Key,
             byte[] IV)
         {
             return Convert.ToBase64String(EncryptStringToBytes_Aes(plainText, Key, IV));
@@ -38,7 +38,7 @@ namespace TabCommon.Helper
             return encrypted;
         }
 
-        public static string DecryptFromBase64String(string _b64data, string _key, byte[] _iv)
+        public static string DecryptFromBase64String(this string _b64data, string _key, byte[] _iv)
         {
             string returnValue = null;
             try
@@ -80,7 +80,7 @@ namespace TabCommon.Helper
             return plaintext;
         }
 
-        public static byte[] StringTo16Bytes(string _str)
+        public static byte[] StringTo16Bytes(this string _str)
         {
             var bytearr = new byte[16];
 
