@@ -470,7 +470,15 @@ namespace IrasDisplayLauncher
         {
             m_searchBoxTokenSource?.Cancel();
             m_runApplCancellationTokenSource?.Cancel();
-            await Task.Run(() => m_runApplTask?.Wait());
+            if (m_runApplTask?.IsCompleted == false)
+            {
+                // The client is stopped by continuations on this window's thread: the window
+                // stays open until that is done, and closes then.
+                e.Cancel = true;
+                await Task.Run(() => m_runApplTask?.Wait());
+                Close();
+                return;
+            }
             trayIcon.Visible = false;
         }
 
