@@ -642,7 +642,12 @@ namespace TabCommon
 		public void Login(string _ip)
 		{
 			m_ip = _ip;
-			m_running = true;
+			// Stop and errors end the tick loop, so a later login starts it again.
+			if (!m_running)
+			{
+				m_running = true;
+				_ = StatemachineTick();
+			}
 			_stm.Event(Events.StartLogin);
 		}
 

@@ -19,7 +19,7 @@ namespace TabConnection.API
 
 		public long getLastWaitTime()
 		{
-			return 0;
+			return lastWaitTime;
 		}
 	}
 	public class WaitTimeEventArgs : EventArgs
