@@ -349,7 +349,7 @@ namespace BoxStub
                 JToken button = Data["CustomButtons"]["Groups"].SelectMany(g => g["Buttons"]).FirstOrDefault(b => (string)b["Index"] == _data["button_id"]);
                 if (state == null || button == null)
                     _state = 404;
-                else if ((bool?)button["pin_required"] == true && string.IsNullOrEmpty(_data["pin"]))
+                else if (((bool?)button["pin_required"] ?? (bool?)button["pin_requiered"]) == true && string.IsNullOrEmpty(_data["pin"]))
                     _state = 403;
                 else
                     state["buttonstate"] = state["led"] = _data["state"] == "1" || _data["state"] == "on" || _data["state"] == "true";
