@@ -19,6 +19,20 @@ internal static class TestEnvironment
         ID.SetIDProvider(new TestIDProvider());
     }
 
+    /// <summary>
+    /// Polls until the condition holds; past the seconds it throws with the message.
+    /// </summary>
+    public static void WaitFor(Func<bool> _condition, int _seconds, Func<string> _message = null)
+    {
+        var until = DateTime.Now.AddSeconds(_seconds);
+        while (!_condition())
+        {
+            if (DateTime.Now > until)
+                throw new TimeoutException(_message?.Invoke() ?? "condition not met");
+            Thread.Sleep(50);
+        }
+    }
+
     private class TestIDProvider : IIDProvider
     {
         public string GetID() => "test-device-1";

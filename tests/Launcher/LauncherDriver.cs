@@ -89,18 +89,7 @@ internal sealed class LauncherDriver : IDisposable
     public void Tray(string _entry) => Ui(() => Control<NotifyIcon>("trayIcon").ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == _entry).PerformClick());
 
     public void WaitForOutput(string _text, int _seconds = 30) =>
-        WaitFor(() => Output.Contains(_text), _seconds, () => $"\"{_text}\" not in:\n{Output}");
-
-    public static void WaitFor(Func<bool> _condition, int _seconds, Func<string> _message = null)
-    {
-        var until = DateTime.Now.AddSeconds(_seconds);
-        while (!_condition())
-        {
-            if (DateTime.Now > until)
-                throw new TimeoutException(_message?.Invoke() ?? "condition not met");
-            Thread.Sleep(100);
-        }
-    }
+        TestEnvironment.WaitFor(() => Output.Contains(_text), _seconds, () => $"\"{_text}\" not in:\n{Output}");
 
     /// <summary>
     /// Answers the message box with this title, once it shows.
@@ -108,7 +97,7 @@ internal sealed class LauncherDriver : IDisposable
     public void Answer(string _title, DialogResult _result)
     {
         Form box = null;
-        WaitFor(() => (box = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == _title))) != null, 10);
+        TestEnvironment.WaitFor(() => (box = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == _title))) != null, 10);
         Ui(() => box.DialogResult = _result);
     }
 

@@ -69,7 +69,7 @@ public class LauncherTests : IDisposable
     private static void WaitForClient(LauncherDriver _launcher)
     {
         _launcher.WaitForOutput("Starte Anwendung.");
-        LauncherDriver.WaitFor(() => ClientRuns, 15);
+        TestEnvironment.WaitFor(() => ClientRuns, 15);
     }
 
     [Fact]
@@ -120,7 +120,7 @@ public class LauncherTests : IDisposable
         Assert.Contains("Box Client Version: 1.4.2.0", launcher.Output);
         Assert.Contains("Lade Client von: " + address, launcher.Output);
         Assert.Equal(box.ClientVersion, FileVersionInfo.GetVersionInfo(ClientPath).ProductVersion);
-        LauncherDriver.WaitFor(() => !launcher.Ui(() => launcher.Window.Visible), 10);
+        TestEnvironment.WaitFor(() => !launcher.Ui(() => launcher.Window.Visible), 10);
         Assert.Equal(address, (string)LauncherDriver.ReadSettings()["BoxIP"]);
         Assert.Equal("True", (string)LauncherDriver.ReadSettings()["UniCast"]);
     }
@@ -146,7 +146,7 @@ public class LauncherTests : IDisposable
         LauncherDriver.WriteSettings(new { UniCast = "True", BoxIP = "127.0.0.1:" + box.Port, KeepClientVersion = "True" });
         using var launcher = new LauncherDriver();
 
-        LauncherDriver.WaitFor(() => launcher.Ui(() => launcher.Control<Button>("buttonSearch").Enabled) && launcher.Output.Contains("versuche es in 5 Sekunden erneut"), 30);
+        TestEnvironment.WaitFor(() => launcher.Ui(() => launcher.Control<Button>("buttonSearch").Enabled) && launcher.Output.Contains("versuche es in 5 Sekunden erneut"), 30);
         Assert.Equal(3, launcher.Output.Split('\n').Count(l => l.StartsWith("Die Applikation konnte nicht korrekt")));
         Assert.False(ClientRuns);
     }
@@ -158,11 +158,11 @@ public class LauncherTests : IDisposable
         using var launcher = new LauncherDriver();
         TypeAddress(launcher, "127.0.0.1:" + box.Port, DialogResult.Yes);
         WaitForClient(launcher);
-        LauncherDriver.WaitFor(() => !launcher.Ui(() => launcher.Window.Visible), 10);
+        TestEnvironment.WaitFor(() => !launcher.Ui(() => launcher.Window.Visible), 10);
 
         launcher.Tray("Trennen");
 
-        LauncherDriver.WaitFor(() => !ClientRuns && launcher.Ui(() => launcher.Control<Button>("btnauswählen").Enabled), 15);
+        TestEnvironment.WaitFor(() => !ClientRuns && launcher.Ui(() => launcher.Control<Button>("btnauswählen").Enabled), 15);
         var settings = LauncherDriver.ReadSettings();
         Assert.Equal("", (string)settings["BoxIP"]);
         Assert.Equal("False", (string)settings["UniCast"]);
@@ -186,8 +186,8 @@ public class LauncherTests : IDisposable
         else
             launcher.Ui(() => launcher.Window.Close());
 
-        LauncherDriver.WaitFor(() => launcher.Exited, 15);
-        LauncherDriver.WaitFor(() => !ClientRuns, 15);
+        TestEnvironment.WaitFor(() => launcher.Exited, 15);
+        TestEnvironment.WaitFor(() => !ClientRuns, 15);
     }
 
     [Fact]

@@ -44,21 +44,10 @@ internal sealed class BoxSession : IDisposable
     {
         int before = LoginStates.Count(s => s);
         Login.Login(Address);
-        WaitFor(() => LoginStates.Count(s => s) > before, 30, () => string.Join("\n", Messages));
+        TestEnvironment.WaitFor(() => LoginStates.Count(s => s) > before, 30, () => string.Join("\n", Messages));
     }
 
     public int RequestCount(string _part) => Requests.Count(r => r.Contains(_part));
-
-    public static void WaitFor(Func<bool> _condition, int _seconds, Func<string> _message = null)
-    {
-        var until = DateTime.Now.AddSeconds(_seconds);
-        while (!_condition())
-        {
-            if (DateTime.Now > until)
-                throw new TimeoutException(_message?.Invoke() ?? "condition not met");
-            Thread.Sleep(50);
-        }
-    }
 
     public void Dispose()
     {

@@ -34,7 +34,7 @@ public class CommunicationTests : IDisposable
         m_communication.NewEventsComming += (s, e) => m_newEvents++;
         m_communication.ExploreTimeChanged += (s, e) => m_exploreTime = e.ExploreTime;
         m_communication.Connect();
-        BoxSession.WaitFor(() => m_loginStates.Contains(true), 30, () => string.Join("\n", m_session.Messages));
+        TestEnvironment.WaitFor(() => m_loginStates.Contains(true), 30, () => string.Join("\n", m_session.Messages));
     }
 
     public void Dispose()
@@ -57,7 +57,7 @@ public class CommunicationTests : IDisposable
     private EventsReceivedEventArgs WaitForEvents(Func<EventsReceivedEventArgs, bool> _match)
     {
         EventsReceivedEventArgs found = null;
-        BoxSession.WaitFor(() => (found = m_events.LastOrDefault()) != null && _match(found), 20);
+        TestEnvironment.WaitFor(() => (found = m_events.LastOrDefault()) != null && _match(found), 20);
         return found;
     }
 
@@ -85,7 +85,7 @@ public class CommunicationTests : IDisposable
     [Fact]
     public void CustomButtonStatesReachTheDataManager()
     {
-        BoxSession.WaitFor(() => m_buttons.GetState(2) != null, 10);
+        TestEnvironment.WaitFor(() => m_buttons.GetState(2) != null, 10);
 
         Assert.Equal("Scharfschalten", m_buttons.GetState(2).Title);
     }
@@ -95,19 +95,19 @@ public class CommunicationTests : IDisposable
     {
         Assert.True(m_session.Api.IncConfig(m_session.Address).Result);
 
-        BoxSession.WaitFor(() => m_configs.Any(c => c.Config.ConfID == 2), 20);
+        TestEnvironment.WaitFor(() => m_configs.Any(c => c.Config.ConfID == 2), 20);
     }
 
     [Fact]
     public void TheBoxGoingAwayDisconnectsAndLogsInAgainWhenItIsBack()
     {
         m_session.Box.Stop();
-        BoxSession.WaitFor(() => m_loginStates.LastOrDefault() == false, 30);
+        TestEnvironment.WaitFor(() => m_loginStates.LastOrDefault() == false, 30);
         int logins = m_loginStates.Count(s => s);
 
         m_session.Box.Start();
 
-        BoxSession.WaitFor(() => m_loginStates.Count(s => s) > logins, 40);
+        TestEnvironment.WaitFor(() => m_loginStates.Count(s => s) > logins, 40);
     }
 
     private class ButtonStates : ICustomButtonDataManager

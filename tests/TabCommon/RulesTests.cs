@@ -151,7 +151,7 @@ public class RulesTests
         settings.SettingsChanged += (s, e) => changed = true;
         Thread.Sleep(1100);
         File.WriteAllText(Path.Combine(folder.DataFolder, "appsettings.json"), "{\"BoxIP\":\"extern\"}");
-        BoxSession.WaitFor(() => changed && settings.BoxIP == "extern", 10, () => settings.BoxIP);
+        TestEnvironment.WaitFor(() => changed && settings.BoxIP == "extern", 10, () => settings.BoxIP);
 
         File.WriteAllText(Path.Combine(folder.DataFolder, "appsettings.json"), "kein json");
         using var malformed = new AppSettings(folder);

@@ -52,7 +52,7 @@ public class SessionTests
 
         session.Login.Login(session.Address);
 
-        BoxSession.WaitFor(() => pin != null || session.Messages.Contains(expected), 20);
+        TestEnvironment.WaitFor(() => pin != null || session.Messages.Contains(expected), 20);
         Assert.Equal(registered ? null : ID.LoginCode, pin);
         Assert.DoesNotContain(true, session.LoginStates);
     }
@@ -84,7 +84,7 @@ public class SessionTests
         bool error = false;
         session.Login.Error += (s, e) => error = true;
         session.Login.Login("http://127.0.0.1:1/kein/pfad");
-        BoxSession.WaitFor(() => error, 20);
+        TestEnvironment.WaitFor(() => error, 20);
         Thread.Sleep(3000); // the tick loop has ended by now
 
         session.LogIn();
