@@ -152,13 +152,20 @@ public class LauncherTests : IDisposable
     }
 
     [Fact]
-    public void TrennenStopsTheClientAndForgetsTheBox()
+    public void TrayOpensTheWindowAndTrennenForgetsTheBox()
     {
         using var box = StartBox(0);
         using var launcher = new LauncherDriver();
         TypeAddress(launcher, "127.0.0.1:" + box.Port, DialogResult.Yes);
         WaitForClient(launcher);
         TestEnvironment.WaitFor(() => !launcher.Ui(() => launcher.Window.Visible), 10);
+
+        launcher.Tray("Öffnen");
+        TestEnvironment.WaitFor(() => launcher.Ui(() => launcher.Window.Visible), 10);
+        launcher.Ui(() => launcher.Window.WindowState = FormWindowState.Minimized);
+        TestEnvironment.WaitFor(() => !launcher.Ui(() => launcher.Window.Visible), 10);
+        launcher.Ui(() => typeof(LauncherWindow).GetMethod("TrayIcon_DoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(launcher.Window, new object[] { null, EventArgs.Empty }));
+        TestEnvironment.WaitFor(() => launcher.Ui(() => launcher.Window.Visible), 10);
 
         launcher.Tray("Trennen");
 

@@ -463,6 +463,9 @@ namespace IrasDisplayLauncher
             if (WindowState == FormWindowState.Minimized)
             {
                 Hide();
+                // Restored while hidden: under Mono a window hidden while minimised is shown
+                // minimised again by Öffnen, and this handler hides it at once.
+                WindowState = FormWindowState.Normal;
             }
         }
 
