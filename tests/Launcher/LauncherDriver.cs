@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Forms;
 using IrasDisplayLauncher;
@@ -82,6 +83,27 @@ internal sealed class LauncherDriver : IDisposable
     public string Output => Ui(() => Control<RichTextBox>("richTextBox1").Text);
 
     public List<string> Listed => Ui(() => Control<ListBox>("listBoxAddressen").Items.Cast<object>().Select(i => i.ToString()).ToList());
+
+    private const string WindowTitle = "\"^IRAS-Display Launcher$\"";
+
+    /// <summary>
+    /// Whether the launcher's window is viewable on the X screen, as a person sees it (under Mono
+    /// Form.Visible does not always follow the screen).
+    /// </summary>
+    public static bool OnScreen => Xdotool("search --onlyvisible --name " + WindowTitle) == 0;
+
+    /// <summary>
+    /// Minimises the window through the window manager, as its minimise button does.
+    /// </summary>
+    public static void Minimise() => Xdotool("search --name " + WindowTitle + " windowminimize");
+
+    private static int Xdotool(string _arguments)
+    {
+        using var xdotool = Process.Start(new ProcessStartInfo("xdotool", _arguments) { UseShellExecute = false, RedirectStandardOutput = true });
+        xdotool.StandardOutput.ReadToEnd();
+        xdotool.WaitForExit();
+        return xdotool.ExitCode;
+    }
 
     /// <summary>
     /// Clicks a menu entry of the tray icon.

@@ -120,7 +120,7 @@ public class LauncherTests : IDisposable
         Assert.Contains("Box Client Version: 1.4.2.0", launcher.Output);
         Assert.Contains("Lade Client von: " + address, launcher.Output);
         Assert.Equal(box.ClientVersion, FileVersionInfo.GetVersionInfo(ClientPath).ProductVersion);
-        TestEnvironment.WaitFor(() => !launcher.Ui(() => launcher.Window.Visible), 10);
+        TestEnvironment.WaitFor(() => !LauncherDriver.OnScreen, 10);
         Assert.Equal(address, (string)LauncherDriver.ReadSettings()["BoxIP"]);
         Assert.Equal("True", (string)LauncherDriver.ReadSettings()["UniCast"]);
     }
@@ -158,14 +158,14 @@ public class LauncherTests : IDisposable
         using var launcher = new LauncherDriver();
         TypeAddress(launcher, "127.0.0.1:" + box.Port, DialogResult.Yes);
         WaitForClient(launcher);
-        TestEnvironment.WaitFor(() => !launcher.Ui(() => launcher.Window.Visible), 10);
+        TestEnvironment.WaitFor(() => !LauncherDriver.OnScreen, 10);
 
         launcher.Tray("Öffnen");
-        TestEnvironment.WaitFor(() => launcher.Ui(() => launcher.Window.Visible), 10);
-        launcher.Ui(() => launcher.Window.WindowState = FormWindowState.Minimized);
-        TestEnvironment.WaitFor(() => !launcher.Ui(() => launcher.Window.Visible), 10);
+        TestEnvironment.WaitFor(() => LauncherDriver.OnScreen, 10);
+        LauncherDriver.Minimise();
+        TestEnvironment.WaitFor(() => !LauncherDriver.OnScreen, 10);
         launcher.Ui(() => typeof(LauncherWindow).GetMethod("TrayIcon_DoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(launcher.Window, new object[] { null, EventArgs.Empty }));
-        TestEnvironment.WaitFor(() => launcher.Ui(() => launcher.Window.Visible), 10);
+        TestEnvironment.WaitFor(() => LauncherDriver.OnScreen, 10);
 
         launcher.Tray("Trennen");
 

@@ -463,9 +463,6 @@ namespace IrasDisplayLauncher
             if (WindowState == FormWindowState.Minimized)
             {
                 Hide();
-                // Restored while hidden: under Mono a window hidden while minimised is shown
-                // minimised again by Öffnen, and this handler hides it at once.
-                WindowState = FormWindowState.Normal;
             }
         }
 
