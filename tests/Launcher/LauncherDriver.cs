@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using IrasDisplayLauncher;
 using Newtonsoft.Json.Linq;
 using TabCommon;
+using TabCommon.Settings;
 
 namespace Tests.Launcher;
 
@@ -45,6 +46,10 @@ internal sealed class LauncherDriver : IDisposable
                 var window = new LauncherWindow();
                 window.Load += (s, e) => started.TrySetResult(window);
                 Application.Run(window);
+                // One launcher a process in real use: the ended one's settings stop watching the
+                // file, else their reads of it can meet the next launcher's write (under Mono a
+                // write that meets a read leaves the file empty).
+                ((AppSettings)typeof(LauncherWindow).GetField("m_appSettings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window))?.Dispose();
                 // Drains what the ended loop left queued (such as Exit's quit), before the next.
                 Application.DoEvents();
             }
