@@ -49,7 +49,7 @@ internal sealed class LauncherDriver : IDisposable
                 // One launcher a process in real use: the ended one's settings stop watching the
                 // file, else their reads of it can meet the next launcher's write (under Mono a
                 // write that meets a read leaves the file empty).
-                ((AppSettings)typeof(LauncherWindow).GetField("m_appSettings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window))?.Dispose();
+                Control<AppSettings>("m_appSettings")?.Dispose();
                 // Drains what the ended loop left queued (such as Exit's quit), before the next.
                 Application.DoEvents();
             }

@@ -223,7 +223,7 @@ public class LauncherTests : IDisposable
         }
 
         using var restarted = new LauncherDriver();
-        var settings = (AppSettings)typeof(LauncherWindow).GetField("m_appSettings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(restarted.Window);
+        var settings = restarted.Control<AppSettings>("m_appSettings");
         Assert.Equal(address, settings.BoxIP);
         Assert.False(settings.UniCast);
     }
