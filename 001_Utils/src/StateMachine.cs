@@ -238,7 +238,7 @@ namespace Utils
         private void InternalEvent(TEvents ev, object data)
         {
             // Events raised while an entry action runs are discarded, not queued; _currentEvent is
-            // only reset once the next event completes the transition.
+            // reset once the transition is done, or an entry action has thrown.
             if (_currentEvent == EV_STATE_INIT)
             {
                 return;
@@ -248,10 +248,16 @@ namespace Utils
             var nextstate = _transitions[INDEX(_currentState, ev)];
             _currentAction = _actions[INDEX(_currentState, ev)];
 
-            _currentState = ProcessNextState(nextstate);
+            try
+            {
+                _currentState = ProcessNextState(nextstate);
+            }
+            finally
+            {
+                _currentEvent = ev.ToInt32(null);
+            }
 
             _currentData = data;
-            _currentEvent = ev.ToInt32(null);
             _eventsTodo = true;
         }
 

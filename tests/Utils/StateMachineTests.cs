@@ -43,6 +43,20 @@ public class StateMachineTests
     }
 
     [Fact]
+    public void AnEntryActionThatThrowsLeavesTheMachineWorking()
+    {
+        var machine = new StateMachine<S, E>(S.A);
+        machine.Build(S.A, E.Go, S.B, null);
+        machine.OnInit(S.B, S.B, d => throw new InvalidOperationException("kaputt"));
+        machine.Build(S.B, E.Go, S.C, null);
+
+        Assert.Throws<InvalidOperationException>(() => machine.Event(E.Go));
+        machine.Event(E.Go);
+
+        Assert.Equal(S.C, machine.CurrentState);
+    }
+
+    [Fact]
     public void AnEventRaisedInAnActionIsProcessedAfterIt()
     {
         var machine = new StateMachine<S, E>(S.A);
