@@ -74,6 +74,10 @@ public class ViewTests
         Assert.Empty(drawing.Calls);
         Assert.True(view.NeedsRedraw);
         Assert.Single(view.GetDrawingObjectsSnapshot());
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => view.Update((Action<View>)(v => throw new InvalidOperationException("kaputt"))));
+        view.DrawView(drawing);
+        Assert.NotEmpty(drawing.Calls);
     }
 
     [Fact]
@@ -91,6 +95,7 @@ public class ViewTests
         Assert.Equal(0x80FF1020u, color.ToARGB());
         Assert.Equal(new DColor(255, 16, 32, 255), color.WithAlpha(255));
         Assert.True(new DColor(0).IsEmpty);
+        Assert.Equal(new DColor(153, 153, 153, 255), new DColor(255, 0, 0, 255).AsGrayScale());
 
         var rect = new DRect(10, 10, 20, 30);
         Assert.True(rect.Contains(new DPoint(20, 30)));

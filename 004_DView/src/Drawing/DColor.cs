@@ -81,15 +81,16 @@ public class DColor
     }
 
     /// <summary>
-    /// Weights each channel separately rather than averaging them, so the result is tinted, then
-    /// brightened by half toward white.
+    /// The weighted channels add up to one luminance for all three, which is then brightened by
+    /// half toward white.
     /// </summary>
     public DColor AsGrayScale()
     {
         byte b = (byte)((float)(int)Red * 0.2f);
         byte b2 = (byte)((float)(int)Green * 0.7f);
         byte b3 = (byte)((float)(int)Blue * 0.1f);
-        return new DColor(b, b2, b3, Alpha).WithLuminance(1.5f);
+        byte gray = (byte)(b + b2 + b3);
+        return new DColor(gray, gray, gray, Alpha).WithLuminance(1.5f);
     }
 
     public override string? ToString()

@@ -63,17 +63,18 @@ public static class ViewHelper
 
 
     /// <summary>
-    /// Earlier cover calculation, which picks the scaling axis by comparing size differences
-    /// instead of ratios.
+    /// Earlier cover calculation, which picks the scaling axis by comparing how far each side is
+    /// from the screen's.
     /// </summary>
     public static DRect GetCoverRect_old(DRect rect, DRect screen)
     {
         // Width-to-height aspect; a zero height yields infinity or NaN.
         float kat = rect.Width / rect.Height;
 
-        float diffW = Math.Abs(rect.Width - screen.Width);
+        // Each side as a ratio to the screen's, so the side that needs the larger scale wins.
+        float diffW = rect.Width / screen.Width;
 
-        float diffH = Math.Abs(rect.Height - screen.Height);
+        float diffH = rect.Height / screen.Height;
 
         bool isScale;
 
@@ -82,7 +83,7 @@ public static class ViewHelper
             isScale = true;
             if (rect.Height < screen.Height)
             {
-                if (diffW < diffH)
+                if (diffW > diffH)
                 {
                     isScale = false;
                 }

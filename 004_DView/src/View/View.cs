@@ -29,10 +29,10 @@ namespace DView.View
         private volatile IViewObject[] _lastValidSnapshot = Array.Empty<IViewObject>();
         internal bool IsInUpdate
         {
-            get { return inUpdate; }
-            private set { inUpdate = value; }
+            get { return inUpdate != 0; }
+            private set { inUpdate = value ? 1 : 0; }
         }
-        private bool inUpdate;
+        private int inUpdate;
         private bool StretchView { get; }
         public bool ForceNoStretch { get; set; }
         private DColor ContentBorderColor { get; set; } = DColor.Empty;
@@ -135,24 +135,31 @@ namespace DView.View
         }
 
         /// <summary>
-        /// Waits by polling until no other update is running. The check and the set are not atomic.
+        /// Waits by polling until no other update is running; the check and the set are one atomic
+        /// step. The finally block resets the flag even if the action throws.
         /// </summary>
         public async Task Update(Action<View> action)
         {
-            while (IsInUpdate)
+            while (Interlocked.CompareExchange(ref inUpdate, 1, 0) != 0)
             {
                 await Task.Delay(10);
             }
 
             IsInUpdate = true;
-            lock (DrawingLock)
+            try
             {
-                // Runs under DrawingLock so snapshots taken outside the IsInUpdate check cannot
-                // overlap the change.
-                action?.Invoke(this);
+                lock (DrawingLock)
+                {
+                    // Runs under DrawingLock so snapshots taken outside the IsInUpdate check cannot
+                    // overlap the change.
+                    action?.Invoke(this);
+                }
             }
-            IsInUpdate = false;
-            NeedsRedraw = true;
+            finally
+            {
+                IsInUpdate = false;
+                NeedsRedraw = true;
+            }
         }
 
         /// <summary>
@@ -162,7 +169,7 @@ namespace DView.View
         /// </summary>
         public async Task Update(Func<View, Task> asyncAction)
         {
-            while (IsInUpdate)
+            while (Interlocked.CompareExchange(ref inUpdate, 1, 0) != 0)
             {
                 await Task.Delay(10);
             }
