@@ -202,9 +202,9 @@ public class DisplayConfig
     {
         int hashCode = 1597567004;
         hashCode = hashCode * -1521134295 + ConfigType.GetHashCode();
-        // The default comparer for List hashes by reference, so two configs that are equal by
-        // Equals can get different hashes when their coordinate lists are different objects.
-        hashCode = hashCode * -1521134295 + EqualityComparer<List<RelativeCords>>.Default.GetHashCode(RelativeCords);
+        // Like TagMapKeys, the coordinates count by their number: Equals compares the lists by
+        // content, so their references must not reach the hash.
+        hashCode = hashCode * -1521134295 + (RelativeCords != null ? RelativeCords.Count.GetHashCode() : 0);
         hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ImagePath);
         hashCode = hashCode * -1521134295 + Color.GetHashCode();
         hashCode = hashCode * -1521134295 + Flash.GetHashCode();

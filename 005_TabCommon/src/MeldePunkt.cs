@@ -286,11 +286,10 @@ namespace TabCommon
         /// <returns>Hash vom Inhalt des Objekts</returns>
         public override int GetHashCode()
         {
-            // bmz is part of the hash, so points that are equal through the bmz-0 wildcard usually
-            // get different hashes. Dictionaries and sets then fail to find them.
+            // bmz stays out of the hash, so points that are equal through the bmz-0 wildcard get
+            // the same hash and dictionaries and sets find them.
             var hashCode = 2022506028;
             hashCode = hashCode * -1521134295 + typ.GetHashCode();
-            hashCode = hashCode * -1521134295 + bmz.GetHashCode();
             hashCode = hashCode * -1521134295 + gruppe.GetHashCode();
             hashCode = hashCode * -1521134295 + melder.GetHashCode();
             return hashCode;

@@ -36,6 +36,7 @@ public class RulesTests
     {
         var anyPanel = new MeldePunkt { typ = 199, bmz = 0, gruppe = 1, melder = 3 };
         Assert.True(anyPanel.Equals(new MeldePunkt { typ = 199, bmz = 2, gruppe = 1, melder = 3 }));
+        Assert.Contains(new MeldePunkt { typ = 199, bmz = 2, gruppe = 1, melder = 3 }, new HashSet<MeldePunkt> { anyPanel });
         Assert.False(anyPanel.Equals(new MeldePunkt { typ = 242, bmz = 2, gruppe = 1, melder = 3 }));
         Assert.True(new MeldePunkt { typ = 199, bmz = 2, gruppe = 1 }.isParentElement(new MeldePunkt { typ = 199, bmz = 2, gruppe = 1, melder = 3 }));
         Assert.False(new MeldePunkt { typ = 199, bmz = 2, gruppe = 1, melder = 3 }.isParentElement(new MeldePunkt { typ = 199, bmz = 2, gruppe = 1 }));
@@ -80,6 +81,7 @@ public class RulesTests
         DisplayConfig clone = config.Clone();
 
         Assert.Equal(config, clone);
+        Assert.Contains(clone, new HashSet<DisplayConfig> { config });
         clone.RelativeCords[0].X = 0.9f;
         clone.TagMapKeys.Add("x");
         Assert.Equal((0.1f, 1), (config.RelativeCords[0].X, config.TagMapKeys.Count));

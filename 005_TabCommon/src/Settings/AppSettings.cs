@@ -117,6 +117,9 @@ namespace TabCommon.Settings {
                 var path = Path.Combine(FolderProvider.DataFolder, SettingsFilename);
                 var content = JsonConvert.SerializeObject(SettingsDictionary, Formatting.Indented);
                 File.WriteAllText(path, content);
+                // The watcher may report the write after the flag is down; the time stamp of the
+                // own write then tells it apart from a change by someone else.
+                lastRead = File.GetLastWriteTime(path);
             }
             catch (Exception e) {
                 Log.Exception(e);
