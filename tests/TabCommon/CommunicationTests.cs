@@ -99,6 +99,18 @@ public class CommunicationTests : IDisposable
     }
 
     [Fact]
+    public void AConnectRightAfterClosePollsAsOften()
+    {
+        m_communication.Close();
+        m_communication.Connect();
+        TestEnvironment.WaitFor(() => m_loginStates.Count(s => s) == 2, 30);
+        int polls = m_session.RequestCount("custombuttons=1&instruction=get");
+        Thread.Sleep(4000); // four polls of the button states
+
+        Assert.InRange(m_session.RequestCount("custombuttons=1&instruction=get") - polls, 2, 5);
+    }
+
+    [Fact]
     public void TheBoxGoingAwayDisconnectsAndLogsInAgainWhenItIsBack()
     {
         m_session.Box.Stop();

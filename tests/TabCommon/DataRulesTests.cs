@@ -60,10 +60,12 @@ public class DataRulesTests
     }
 
     [Fact]
-    public void DeviceConfIsReadFromBase64()
+    public void DeviceConfIsReadAndWrittenAsBase64()
     {
         var device = new DeviceInfo { DeviceConString = JsonConvert.SerializeObject(new TableuConf { EventPort = 8514 }).ToBase64() };
 
         Assert.Equal(8514, device.DeviceConf.EventPort);
+        device.DeviceConf = new TableuConf { EventPort = 8600 };
+        Assert.Equal(8600, device.DeviceConf.EventPort);
     }
 }

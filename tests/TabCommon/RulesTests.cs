@@ -207,6 +207,27 @@ public class RulesTests
         Assert.False(counter.Expired());
     }
 
+    private enum Phase { A, B, C }
+
+    private enum Step { Go }
+
+    [Fact]
+    public void StateMachineGoesOnAfterAnActionOrAnEntryActionThrows()
+    {
+        var machine = new StateMachine<Phase, Step>(Phase.A);
+        int runs = 0;
+        machine.Build(Phase.A, Step.Go, Phase.B, o => throw new InvalidOperationException("Aktion"));
+        machine.Build(Phase.B, Step.Go, Phase.C, null);
+        machine.OnInit(Phase.C, Phase.C, o => throw new InvalidOperationException("Eintritt"));
+        machine.Build(Phase.C, Step.Go, Phase.A, o => runs++);
+
+        Assert.Throws<InvalidOperationException>(() => machine.Event(Step.Go));
+        Assert.Throws<InvalidOperationException>(() => machine.Event(Step.Go));
+        machine.Event(Step.Go);
+
+        Assert.Equal((Phase.A, 1), (machine.CurrentState, runs));
+    }
+
     [Fact]
     public void SecurityIvAndPasswordRules()
     {

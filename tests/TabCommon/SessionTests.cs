@@ -77,17 +77,42 @@ public class SessionTests
         Assert.Equal(sectionGets, session.RequestCount("ViewFile=1"));
     }
 
-    [Fact]
-    public void ALoginAfterAnErrorProgresses()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ALoginAfterAnErrorOrACloseWhileLoggedOutProgresses(bool error)
     {
         using var session = new BoxSession();
-        bool error = false;
-        session.Login.Error += (s, e) => error = true;
-        session.Login.Login("http://127.0.0.1:1/kein/pfad");
-        TestEnvironment.WaitFor(() => error, 20);
+        bool failed = false;
+        session.Login.Error += (s, e) => failed = true;
+        if (error)
+        {
+            session.Login.Login("http://127.0.0.1:1/kein/pfad");
+            TestEnvironment.WaitFor(() => failed, 20);
+        }
+        else
+        {
+            session.Login.Close();
+        }
         Thread.Sleep(3000); // the tick loop has ended by now
 
         session.LogIn();
+    }
+
+    [Fact]
+    public void ALoginRightAfterCloseTicksAsOften()
+    {
+        using var session = new BoxSession(0, false);
+        session.Login.Login(session.Address);
+        TestEnvironment.WaitFor(() => session.RequestCount("Handshake=1") > 0, 20);
+
+        session.Login.Close();
+        session.Login.Login(session.Address);
+        TestEnvironment.WaitFor(() => session.RequestCount("Handshake=1") > 1, 20);
+        int tokenRequests = session.RequestCount("Handshake=1");
+        Thread.Sleep(7500); // three ticks of the PIN wait
+
+        Assert.InRange(session.RequestCount("Handshake=1") - tokenRequests, 2, 4);
     }
 
     [Fact]

@@ -51,6 +51,7 @@ namespace TabCommon
 
         private string m_ip;
         private bool m_running = false;
+        private int m_tickLoop;
         private int m_confid;
         private string m_eventpass;
 
@@ -237,8 +238,10 @@ namespace TabCommon
             TabConnection.TickCounter diffTimer = new TabConnection.TickCounter((uint)Timeout.IdDiff, true);
             TabConnection.TickCounter pingTimer = new TabConnection.TickCounter((uint)Timeout.Ping, true);
             TabConnection.TickCounter customButtonStatesTimer = new TabConnection.TickCounter((uint)Timeout.CustomButtonStates, true);
+            // A loop that Close ended and Connect restarted within its delay gives way to the new one.
+            int loop = ++m_tickLoop;
 
-            while (m_running == true)
+            while (m_running == true && loop == m_tickLoop)
             {
                 await Task.Delay(100);
 
@@ -491,7 +494,8 @@ namespace TabCommon
                                 exploretime = DateTime.Now.AddSeconds(json.ExploreTime);
                             }
 
-                            if ((exploretime == null && ExploreTime != null) || !exploretime.Equals(ExploreTime))
+                            // The end time is worked out anew from the seconds left, so a second of drift is no change.
+                            if ((exploretime == null) != (ExploreTime == null) || (exploretime - ExploreTime)?.Duration() > TimeSpan.FromSeconds(1))
                             {
                                 ExploreTime = exploretime;
                                 ExploreTimeChanged?.Invoke(this, new ExploreTimeChangedEventArgs { ExploreTime = exploretime });
@@ -723,7 +727,8 @@ namespace TabCommon
         }
         void Reset()
         {
-            m_ip = FixIP;
+            // Without a fixed address the found box stays, so a re-login after a lost connection reaches it.
+            m_ip = FixIP ?? m_ip;
             m_confid = 0;
             ActiveLevelNames = new List<string>();
             EventPort = 0;

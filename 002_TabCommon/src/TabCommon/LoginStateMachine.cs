@@ -35,6 +35,7 @@ namespace TabCommon
 		private string m_ip;
 
 		private bool m_running;
+		private int m_tickLoop;
 
 		private ApiCalls ApiCalls { get; }
 		private ISecurityProvider SecurityProvider { get; }
@@ -54,7 +55,9 @@ namespace TabCommon
 
 		private async Task StatemachineTick()
 		{
-			while (m_running)
+			// A loop that Stop ended and Login restarted within its delay gives way to the new one.
+			int loop = ++m_tickLoop;
+			while (m_running && loop == m_tickLoop)
 			{
 				_stm.Event(Events.Tick);
 				await Task.Delay(2500);
@@ -64,7 +67,7 @@ namespace TabCommon
 		private void BuildMachine()
 		{
 			_stm.Build(States.LoggedOut, Events.StartLogin, States.StartLogin, null);
-			_stm.Build(States.LoggedOut, Events.Stop, States.StartLogin, Stop);
+			_stm.Build(States.LoggedOut, Events.Stop, States.LoggedOut, Stop);
 			_stm.Build(States.LoggedOut, Events.Error, States.LoggedOut, OnError);
 
 			_stm.Build(States.StartLogin, Events.Tick, States.WaitForPublicKey, RequestPublicKey);

@@ -55,9 +55,8 @@ public class ReceiveBuffer
                     }
                 }
 
-                // Text is dropped only up to the end marker, so the marker itself stays at the
-                // front of the buffer.
-                m_buffer = m_buffer.Remove(0, end);
+                // The frame is dropped together with its end marker.
+                m_buffer = m_buffer.Remove(0, end + ReceiveBuffer.END.Length);
             }
         }
 

@@ -34,10 +34,9 @@ namespace TabConnection
         [JsonIgnore]
         public TableuConf? DeviceConf
         {
-            // The getter decodes the stored string from Base64 before parsing, but the setter
-            // stores plain JSON, so a value written here does not read back the same way.
+            // The box keeps the configuration as Base64-encoded JSON.
             get => JsonHelper.ConvertAndValidate<TableuConf>(DeviceConString.FromBase64());
-            set => DeviceConString = JsonConvert.SerializeObject(value);
+            set => DeviceConString = JsonConvert.SerializeObject(value).ToBase64();
         }
     }
 }

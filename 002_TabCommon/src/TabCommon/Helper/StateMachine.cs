@@ -148,6 +148,7 @@ namespace TabCommon.Helper
                         catch (Exception ex)
                         {
                             Log.Exception("Unhandled Exception in Statemachine: " + ex.ToString());
+                            _eventLoopActive = false;
                             throw;
                         }
                         //Do not stop new arriving events also do not block threads, which put in more then 1 event          
@@ -164,9 +165,15 @@ namespace TabCommon.Helper
             OnDiagEvent(ev, _currentState);
             var nextstate = _transitions[INDEX(_currentState, ev)];
             _currentAction = _actions[INDEX(_currentState, ev)];
-            _currentState = ProcessNextState(nextstate);
+            try
+            {
+                _currentState = ProcessNextState(nextstate);
+            }
+            finally
+            {
+                _currentEvent = ev.ToInt32(null);
+            }
             _currentData = data;
-            _currentEvent = ev.ToInt32(null);
             _eventsTodo = true;
         }
 
