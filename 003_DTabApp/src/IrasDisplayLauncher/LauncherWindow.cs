@@ -205,6 +205,7 @@ namespace IrasDisplayLauncher
                 do
                 {
                     TextWriteLine("Starte Anwendung.", Color.Green, true);
+                    m_process?.Dispose();
                     m_process = Process.Start(ExecutablePath);
                     while (!m_process.HasExited)
                     {
@@ -220,15 +221,21 @@ namespace IrasDisplayLauncher
                 }
                 while (!_canceltoken.IsCancellationRequested && m_autostart);
 
-                m_process.CloseMainWindow();
-                if (!m_process.WaitForExit(2000))
+                // A client that has ended by itself has no window left to close.
+                if (!m_process.HasExited)
                 {
-                    m_process.Kill();
-                    m_process?.Dispose();
+                    m_process.CloseMainWindow();
+                    if (!m_process.WaitForExit(2000))
+                    {
+                        m_process.Kill();
+                    }
                 }
+                m_process?.Dispose();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Exception(ex);
+                TextWriteLine("Fehler beim Ausführen der Anwendung: " + ex.Message, Color.Red, true);
             }
         }
 
