@@ -494,8 +494,9 @@ namespace TabCommon
                                 exploretime = DateTime.Now.AddSeconds(json.ExploreTime);
                             }
 
-                            // The end time is worked out anew from the seconds left, so a second of drift is no change.
-                            if ((exploretime == null) != (ExploreTime == null) || (exploretime - ExploreTime)?.Duration() > TimeSpan.FromSeconds(1))
+                            // The end time is worked out anew from the whole seconds left as they arrive, so
+                            // a drift of up to two seconds is no change.
+                            if ((exploretime == null) != (ExploreTime == null) || (exploretime - ExploreTime)?.Duration() > TimeSpan.FromSeconds(2))
                             {
                                 ExploreTime = exploretime;
                                 ExploreTimeChanged?.Invoke(this, new ExploreTimeChangedEventArgs { ExploreTime = exploretime });
