@@ -62,15 +62,15 @@ public class DBitmap
     {
         if (!_hasHashCode)
         {
-            int num = 17;
+            int hash = 17;
             for (int i = 0; i < Bytes.Length; i++)
             {
                 // Wraps on overflow under the default unchecked context.
-                num = num * 23 + Bytes[i];
+                hash = hash * 23 + Bytes[i];
             }
             _hasHashCode = true;
-            _hashCode = num;
-            return num;
+            _hashCode = hash;
+            return hash;
         }
         return _hashCode;
     }

@@ -66,18 +66,18 @@ public class DColor
     {
         if (factor < 1f)
         {
-            byte red = (byte)((float)(int)Red * factor);
-            byte green = (byte)((float)(int)Green * factor);
-            byte blue = (byte)((float)(int)Blue * factor);
+            byte red = (byte)(Red * factor);
+            byte green = (byte)(Green * factor);
+            byte blue = (byte)(Blue * factor);
             return new DColor(red, green, blue, Alpha);
         }
 
         factor--;
         // The clamp keeps factors above 2 from overflowing the byte cast.
-        byte num = (byte)Math.Min(255f, (float)(int)Red + (float)(255 - Red) * factor);
-        byte b = (byte)Math.Min(255f, (float)(int)Green + (float)(255 - Green) * factor);
-        byte b2 = (byte)Math.Min(255f, (float)(int)Blue + (float)(255 - Blue) * factor);
-        return new DColor(num, b, b2, Alpha);
+        byte lightRed = (byte)Math.Min(255f, Red + (255 - Red) * factor);
+        byte lightGreen = (byte)Math.Min(255f, Green + (255 - Green) * factor);
+        byte lightBlue = (byte)Math.Min(255f, Blue + (255 - Blue) * factor);
+        return new DColor(lightRed, lightGreen, lightBlue, Alpha);
     }
 
     /// <summary>
@@ -86,10 +86,10 @@ public class DColor
     /// </summary>
     public DColor AsGrayScale()
     {
-        byte b = (byte)((float)(int)Red * 0.2f);
-        byte b2 = (byte)((float)(int)Green * 0.7f);
-        byte b3 = (byte)((float)(int)Blue * 0.1f);
-        byte gray = (byte)(b + b2 + b3);
+        byte red = (byte)(Red * 0.2f);
+        byte green = (byte)(Green * 0.7f);
+        byte blue = (byte)(Blue * 0.1f);
+        byte gray = (byte)(red + green + blue);
         return new DColor(gray, gray, gray, Alpha).WithLuminance(1.5f);
     }
 

@@ -55,7 +55,7 @@ public class DFont : IEquatable<DFont>
 
     public override int GetHashCode()
     {
-        return HashCode.Combine<DColor, float, DFontWeight, string, DTextAlign, DVerticalAlign, float>(
+        return HashCode.Combine(
             Color, Size, Weight, Name, TextAlign, VerticalAlign, TextScaleX);
     }
 }

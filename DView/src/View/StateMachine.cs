@@ -11,7 +11,7 @@ namespace DView.View
         where TState : Enum
         where TEvent : Enum
     {
-        private readonly Dictionary<(TState State, TEvent Even), (TState State, Action<object> Action)> _transitions;
+        private readonly Dictionary<(TState State, TEvent Event), (TState State, Action<object> Action)> _transitions;
         private TState _currentState;
 
         public StateMachine(TState initialState)
