@@ -315,9 +315,9 @@ namespace Utils
 
             public virtual void OnDiagAction<T>(Action<T> action)
             {
-                string connectedFUnctionName = action?.Method?.Name;
-                if (connectedFUnctionName != null)
-                    DiagAction?.Invoke(connectedFUnctionName);
+                string connectedFunctionName = action?.Method?.Name;
+                if (connectedFunctionName != null)
+                    DiagAction?.Invoke(connectedFunctionName);
             }
 
             public event Action<Exception> DiagException;

@@ -18,7 +18,7 @@ namespace TabCommon
         /// <summary>
         /// Partial messages are kept per sender, together with the byte count received so far.
         /// </summary>
-        private readonly System.Collections.Generic.Dictionary<IPAddress, (ReceiveBuffer, int)> receiveBuffers =
+        private readonly Dictionary<IPAddress, (ReceiveBuffer, int)> receiveBuffers =
             new Dictionary<IPAddress, (ReceiveBuffer, int)>();
 
         public BoxBroadcastFinder()

@@ -33,7 +33,7 @@ public class Ereignis : IEquatable<Ereignis>
 
     public override int GetHashCode()
     {
-        // Uses MeldePunkt's own hash, which, unlike MeldePunkt.Equals, includes bmz.
+        // Uses MeldePunkt's own hash, which leaves bmz out like MeldePunkt.Equals' bmz wildcard.
         return unchecked(1597567004 * -1521134295 + this.MeldePunkt.GetHashCode()) * -1521134295 + this.EbenenSuffix.GetHashCode();
     }
 

@@ -10,8 +10,7 @@ namespace TabCommon.Helper
         /// Convenience overload that discards the success flag.
         /// </summary>
         public static T ConvertAndValidate<T>(string jsonString) where T : new () {
-            bool bla;
-            return ConvertAndValidate<T>(jsonString, out bla);
+            return ConvertAndValidate<T>(jsonString, out _);
         }
 
         /// <summary>

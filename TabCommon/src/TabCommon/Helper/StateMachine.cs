@@ -66,8 +66,8 @@ namespace TabCommon.Helper
         private void InitAsEventTolerant()
         {
             //ForEach(State state){ State State(Event) -> State, Func} in Table
-            var l0 = Enum.GetValues(typeof(TStates)).Cast<TStates>();
-            foreach (var state in l0)
+            var states = Enum.GetValues(typeof(TStates)).Cast<TStates>();
+            foreach (var state in states)
             for (var j = 0; j <= _nEvents; j++)
             {
                 var i = INDEX(state, j);
@@ -78,8 +78,8 @@ namespace TabCommon.Helper
 
         public void InitAsEventFaultSensible(Action<object> errorAction)
         {
-            var l0 = Enum.GetValues(typeof(TStates)).Cast<TStates>();
-            foreach (var state in l0)
+            var states = Enum.GetValues(typeof(TStates)).Cast<TStates>();
+            foreach (var state in states)
             {
                 var i = INDEX(state, EV_STATE_INIT);
                 _transitions[i] = state;
