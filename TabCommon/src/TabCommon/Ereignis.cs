@@ -33,7 +33,7 @@ public class Ereignis : IEquatable<Ereignis>
 
     public override int GetHashCode()
     {
-        // Uses MeldePunkt's own hash, which leaves bmz out like MeldePunkt.Equals' bmz wildcard.
+        // Uses MeldePunkt's own hash, which leaves bmz out, since MeldePunkt.Equals takes bmz 0 as any.
         return unchecked(1597567004 * -1521134295 + this.MeldePunkt.GetHashCode()) * -1521134295 + this.EbenenSuffix.GetHashCode();
     }
 
